@@ -30,6 +30,9 @@ namespace PhoneStandIn
 
         public bool Running { get; private set; } = true;
 
+        // The page on the screen.
+        public object Page => _frame.Content;
+
         public static Phone Start<TApp>() where TApp : Application, new()
         {
             IsolatedStorageSettings.Reset();

@@ -291,11 +291,11 @@ namespace System.Windows.Threading
             BeginInvoke(() => _stopped = true);
         }
 
-        // Waits until nothing is queued, running or awaited, and the thread has been quiet for a while
-        // (the game's own timers queue their work every 20 ms while a group shrinks).
+        // Waits until nothing is queued, running or awaited, here or in the thread pool where the game's timers
+        // run, and the thread has been quiet for a while (the timers queue work every 20 ms while a group shrinks).
         internal void Settle()
         {
-            while (_pending > 0 || DateTime.UtcNow.Ticks - Interlocked.Read(ref _lastWork) < TimeSpan.TicksPerMillisecond * 150)
+            while (_pending > 0 || ThreadPool.PendingWorkItemCount > 0 || DateTime.UtcNow.Ticks - Interlocked.Read(ref _lastWork) < TimeSpan.TicksPerMillisecond * 150)
             {
                 Thread.Sleep(10);
             }

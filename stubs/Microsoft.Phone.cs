@@ -16,7 +16,7 @@ namespace Microsoft.Phone.Controls
     {
         internal static PhoneApplicationFrame Created;
 
-        private readonly Stack<Tuple<PhoneApplicationPage, Uri>> _backStack = new Stack<Tuple<PhoneApplicationPage, Uri>>();
+        private readonly Stack<PhoneApplicationPage> _backStack = new Stack<PhoneApplicationPage>();
 
         // The phone navigates the frame that the app makes.
         public PhoneApplicationFrame()
@@ -52,7 +52,7 @@ namespace Microsoft.Phone.Controls
             var xaml = Xaml.Read(source.OriginalString);
             if (xaml == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(source));
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return;
             }
             var page = (PhoneApplicationPage)Activator.CreateInstance(Xaml.Type((string)xaml.Attribute(Xaml.X + "Class")));
@@ -63,17 +63,17 @@ namespace Microsoft.Phone.Controls
                 var parts = pair.Split('=');
                 page.NavigationContext.QueryString[Uri.UnescapeDataString(parts[0])] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : "";
             }
-            _backStack.Push(Tuple.Create(page, source));
-            Show(_backStack.Peek());
+            _backStack.Push(page);
+            Show(page);
         }
 
-        private void Show(Tuple<PhoneApplicationPage, Uri> entry)
+        private void Show(PhoneApplicationPage page)
         {
-            Content = entry.Item1;
-            var e = new NavigationEventArgs(entry.Item1, entry.Item2);
+            Content = page;
+            var e = new NavigationEventArgs();
             Navigated?.Invoke(this, e);
-            entry.Item1.NavigatedTo(e);
-            entry.Item1.RaiseLoaded();
+            page.NavigatedTo(e);
+            page.RaiseLoaded();
         }
     }
 }

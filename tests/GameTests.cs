@@ -147,8 +147,7 @@ namespace ClickMania.Tests
             for (var game = 0; game < 2; game++)
             {
                 PlayOut(phone);
-                var board = Board(phone);
-                Assert.Null(Find(board, true));
+                Assert.Null(Find(Board(phone), true));
                 Assert.Contains("GAME OVER", Lines(phone));
                 Assert.Contains("[New game]", Lines(phone));
                 scores.Add(Score(phone));
@@ -206,7 +205,6 @@ namespace ClickMania.Tests
             var phone = Start();
             phone.Navigate("/ClickManiaPage.xaml?mode=quick&gametype=paid");
             var root = (Grid)((UserControl)phone.Page).Content;
-            Thread.Sleep(200);
             Assert.Equal(new[] { "StackPanel", "Grid" }, root.Children.Select(c => c.GetType().Name));
         }
     }

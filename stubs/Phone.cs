@@ -152,7 +152,7 @@ namespace PhoneStandIn
             var cells = Cells(canvas).ToList();
             if (cells.Count == 0)
             {
-                return cells.Select(c => "");
+                return Enumerable.Empty<string>();
             }
             var rows = Enumerable.Range(0, (int)(canvas.Height / cells[0].Item3.Height))
                 .Select(r => Enumerable.Repeat('.', (int)(canvas.Width / cells[0].Item3.Width)).ToArray()).ToArray();

@@ -271,10 +271,13 @@ namespace ClickManiaApp
                 if (_round == 0)
                 {
                     _animationTimer.Change(-1, -1);
-                    if (!_gameover)
+                    Dispatcher.BeginInvoke(() =>
                     {
-                        UpdateGameBalls();
-                    }
+                        if (!_gameover)
+                        {
+                            UpdateGameBalls();
+                        }
+                    });
                 }
             }
         }
@@ -312,7 +315,7 @@ namespace ClickManiaApp
                 }
             }
 
-            Dispatcher.BeginInvoke(DrawGameNew);
+            DrawGameNew();
 
             _ready = true;
         }

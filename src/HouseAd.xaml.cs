@@ -22,26 +22,26 @@ namespace ClickManiaApp
 
         private void UserControl_Tap(object sender, GestureEventArgs e)
         {
-            OpenMarkedPlace();
+            OpenMarketPlace();
         }
 
         private void textBlock1_Tap(object sender, GestureEventArgs e)
         {
-            OpenMarkedPlace();
+            OpenMarketPlace();
         }
 
         public static string GetWindowsLiveAnonymousID()
         {
-            string windowsLiveAnonymouseID = String.Empty;
+            string windowsLiveAnonymousID = String.Empty;
             object anidobj;
             if (UserExtendedProperties.TryGetValue("ANID", out anidobj) && (anidobj != null) && (anidobj.ToString().Length >= ANIDLength + ANIDOffset))
             {
-                windowsLiveAnonymouseID = anidobj.ToString().Substring(ANIDOffset, ANIDLength);
+                windowsLiveAnonymousID = anidobj.ToString().Substring(ANIDOffset, ANIDLength);
             }
-            return windowsLiveAnonymouseID;
+            return windowsLiveAnonymousID;
         }
 
-        void OpenMarkedPlace()
+        void OpenMarketPlace()
         {
             try
             {

@@ -58,7 +58,7 @@ namespace ClickManiaApp
         private int _score;
 
         private Timer _timer;
-        private BitmapImage[] _balls;
+        private BitmapImage[] _ballImages;
         private Mode _mode;
         private int _time;
         private Timer _timedModeTimer;
@@ -76,12 +76,12 @@ namespace ClickManiaApp
             InitializeComponent();
 
             // load in balls images.
-            _balls = new BitmapImage[5];
-            for (int i = 0; i < 5; i++)
+            _ballImages = new BitmapImage[5];
+            for (int i = 0; i < _ballImages.Length; i++)
             {
                 var myStream = Application.GetResourceStream(new Uri("/ClickManiaFreeApp;component/ball" + i + ".png", UriKind.Relative));
-                _balls[i] = new BitmapImage();
-                _balls[i].SetSource(myStream.Stream);
+                _ballImages[i] = new BitmapImage();
+                _ballImages[i].SetSource(myStream.Stream);
             }
 
             // create timer
@@ -225,13 +225,13 @@ namespace ClickManiaApp
                 }
                 for (int j = 0; j < y; j++)
                 {
-                    var ball = random.Next(0, 5);
+                    var color = random.Next(0, _ballImages.Length);
                     var img = new Image();
-                    img.Source = _balls[ball];
+                    img.Source = _ballImages[color];
                     img.Tap += ball_TapNew;
 
-                    Ball ballInQuestion = new Ball(ball, img);
-                    balls[i].Add(ballInQuestion);
+                    Ball ball = new Ball(color, img);
+                    balls[i].Add(ball);
 
                 }
             }

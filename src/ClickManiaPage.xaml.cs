@@ -460,9 +460,9 @@ namespace ClickManiaApp
             {
                 for (var y = 0; y < balls[i].Count; y++)
                 {
-                    var xPos = canvas1.Height - (_imgsize * (y + 1));
-                    var yPos = _imgsize * i;
-                    var margin = new Thickness(yPos, xPos, 0, 0);
+                    var top = canvas1.Height - (_imgsize * (y + 1));
+                    var left = _imgsize * i;
+                    var margin = new Thickness(left, top, 0, 0);
 
                     balls[i][y].Img.Width = _imgsize;
                     balls[i][y].Img.Height = _imgsize;

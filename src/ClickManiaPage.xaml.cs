@@ -270,7 +270,7 @@ namespace ClickManiaApp
                 Dispatcher.BeginInvoke(DoMinimizeBalls);
                 if (_round == 0)
                 {
-                    _animationTimer.Change(-1, -1);
+                    _animationTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     Dispatcher.BeginInvoke(() =>
                     {
                         if (!_gameover)

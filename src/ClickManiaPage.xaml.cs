@@ -416,7 +416,7 @@ namespace ClickManiaApp
 
             var color = balls[pos.X][pos.Y].Color;
 
-            //Up
+            //Left
             if (pos.X > 0 && balls[pos.X-1].Count > pos.Y && color == balls[pos.X - 1][pos.Y].Color &&
                 !alreadyFound.Contains(balls[pos.X - 1][pos.Y]))
             {
@@ -424,7 +424,7 @@ namespace ClickManiaApp
                 GetballsInternal(new Coordinate(pos.X - 1, pos.Y), alreadyFound);
             }
 
-            //Down
+            //Right
             if (pos.X < balls.Count - 1 && balls[pos.X+1].Count > pos.Y && color == balls[pos.X + 1][pos.Y].Color &&
                 !alreadyFound.Contains(balls[pos.X + 1][pos.Y]))
             {
@@ -432,7 +432,7 @@ namespace ClickManiaApp
                 GetballsInternal(new Coordinate(pos.X + 1, pos.Y), alreadyFound);
             }
 
-            //Left
+            //Below
             if (pos.Y > 0 && color == balls[pos.X][pos.Y - 1].Color &&
                 !alreadyFound.Contains(balls[pos.X][pos.Y - 1]))
             {
@@ -440,7 +440,7 @@ namespace ClickManiaApp
                 GetballsInternal(new Coordinate(pos.X, pos.Y - 1), alreadyFound);
             }
 
-            //Right
+            //Above
             if (pos.Y < balls[pos.X].Count - 1 && color == balls[pos.X][pos.Y + 1].Color &&
                 !alreadyFound.Contains(balls[pos.X][pos.Y + 1]))
             {
